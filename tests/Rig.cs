@@ -4,41 +4,89 @@ namespace CcLinker.Tests
 {
     using System;
     using System.Collections.Generic;
+    using System.Diagnostics;
+    using System.IO;
+    using System.IO.Ports;
     using System.Linq;
     using System.Reflection;
     using System.Threading;
     using System.Windows.Forms;
+    using Stubs;
     using Xunit;
 
     /// <summary>
-    /// Runs a Form1 as Program.Main does, on an STA thread of its own, and reads and answers it
-    /// from the test's thread.
+    /// Runs a Form1 as Program.Main does, on an STA thread of its own, with the DataReceived
+    /// stand-in on its port and, when given arguments, the calculator stand-in behind
+    /// /dev/ttyUSB0; reads and answers the form from the test's thread.
     /// </summary>
     internal sealed class Rig : IDisposable
     {
         private readonly Thread thread;
         private readonly HashSet<Form> answered = new HashSet<Form>();
+        private readonly List<string> log = new List<string>();
+        private readonly Process calculator;
         private Form1 form;
 
-        public Rig(string clipboard = "rig")
+        public Rig(string calculator = null, string clipboard = "rig")
         {
+            File.Delete(Port);
+            if (calculator != null)
+            {
+                string exe = Path.Combine(Root, "stubs/Calculator/bin/Debug/net48/Calculator.exe");
+                ProcessStartInfo info = new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " \"EXEC:mono " + exe + " " + calculator + "\"");
+                info.UseShellExecute = false;
+                info.RedirectStandardError = true;
+                this.calculator = Process.Start(info);
+                this.calculator.ErrorDataReceived += (sender, e) =>
+                {
+                    lock (this.log)
+                    {
+                        this.log.Add(e.Data);
+                    }
+                };
+                this.calculator.BeginErrorReadLine();
+                Until(() => File.Exists(Port), Port);
+            }
             typeof(Form1).TypeInitializer.Invoke(null, null);
             ManualResetEvent created = new ManualResetEvent(false);
             this.thread = new Thread(() =>
             {
                 Clipboard.SetText(clipboard);
                 this.form = new Form1();
+                SerialEvents.Raise((SerialPort)typeof(Form1).GetField("serialPort1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this.form));
                 this.form.HandleCreated += (sender, e) => created.Set();
                 Application.Run(this.form);
             });
             this.thread.SetApartmentState(ApartmentState.STA);
             this.thread.Start();
-            created.WaitOne();
+            Assert.True(created.WaitOne(30000), "the form to open");
         }
+
+        public const string Port = "/dev/ttyUSB0";
+
+        /// <summary>The checkout's top folder.</summary>
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
 
         public Form1 Form
         {
             get { return this.form; }
+        }
+
+        /// <summary>The frames the calculator stand-in has read, one line of hex each.</summary>
+        public string[] Log
+        {
+            get
+            {
+                lock (this.log)
+                {
+                    return this.log.ToArray();
+                }
+            }
+        }
+
+        public void Logged(string line, int count = 1)
+        {
+            Until(() => this.Log.Count(l => l == line) >= count, "\"" + line + "\" in the stand-in's log");
         }
 
         /// <summary>Reads a field of the form on the form's thread.</summary>
@@ -92,29 +140,30 @@ namespace CcLinker.Tests
             return this.OpenDialogs().Any(f => f.Text == caption);
         }
 
-        /// <summary>Presses a dialog's button by its text.</summary>
-        public void Press(string caption, string button)
+        /// <summary>Presses a message box's button by its text, and returns the box's message.</summary>
+        public string Press(string caption, string button)
         {
             Form dialog = this.Dialog(caption);
             this.answered.Add(dialog);
             Button target = (Button)dialog.Invoke(new Func<Button>(() => Controls(dialog).OfType<Button>().First(b => b.Text == button)));
             dialog.BeginInvoke(new Action(target.PerformClick));
+            return (string)dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
         }
 
-        /// <summary>Answers the file dialog with that title with a path, and returns the name it proposed.</summary>
-        public string Choose(string title, string path)
+        /// <summary>
+        /// Answers the file dialog with that title with the name it proposes in folder, and
+        /// returns that name.
+        /// </summary>
+        public string Choose(string title, string folder)
         {
             Form dialog = this.Dialog(title);
             this.answered.Add(dialog);
             return (string)dialog.Invoke(new Func<string>(() =>
             {
-                ComboBox name = Controls(dialog).OfType<ComboBox>().First();
+                ComboBox name = Controls(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
                 string proposed = name.Text;
-                if (path != null)
-                {
-                    name.Text = path;
-                }
-                Controls(dialog).OfType<Button>().First(b => b.Text == "&Open").PerformClick();
+                name.Text = Path.Combine(folder, proposed);
+                Controls(dialog).OfType<Button>().First(b => b.Text == "Open").PerformClick();
                 return proposed;
             }));
         }
@@ -141,6 +190,15 @@ namespace CcLinker.Tests
                 }
                 this.thread.Join(250);
             }
+            if (this.calculator != null)
+            {
+                if (!this.calculator.WaitForExit(3000))
+                {
+                    this.calculator.Kill();
+                }
+                this.calculator.WaitForExit();
+            }
+            File.Delete(Port);
         }
 
         private Form[] OpenDialogs()

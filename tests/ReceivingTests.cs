@@ -1,0 +1,50 @@
+namespace CcLinker.Tests
+{
+    using System.IO;
+    using Xunit;
+
+    public class ReceivingTests
+    {
+        private const string SaveTitle = "Select folder or right click to create folder";
+
+        [Fact]
+        public void SavesEachProgramTheCalculatorSends()
+        {
+            byte[] first = Ccl.Program("FIRST", 10);
+            byte[] second = Ccl.Program("SECOND", 179);
+            string saved = Ccl.Folder();
+            using (Rig rig = new Rig("send " + Ccl.Folder(first, second)))
+            {
+                Assert.Equal(Ccl.FileName("FIRST", 10), rig.Choose(SaveTitle, saved));
+                rig.Shows("Complete!");
+                Assert.Equal(first, File.ReadAllBytes(Path.Combine(saved, Ccl.FileName("FIRST", 10))));
+                Assert.Equal(second, File.ReadAllBytes(Path.Combine(saved, Ccl.FileName("SECOND", 179))));
+            }
+        }
+
+        [Fact]
+        public void AsksBeforeOverwritingRejectsDamagedProgramsAndReportsEmpty()
+        {
+            string saved = Ccl.Folder();
+            string old = Path.Combine(saved, Ccl.FileName("SECOND", 3));
+            File.WriteAllBytes(old, new byte[] { 1, 2, 3 });
+            using (Rig rig = new Rig("send " + Ccl.Folder(Ccl.Program("FIRST", 10), Ccl.Program("SECOND", 3))))
+            {
+                rig.Choose(SaveTitle, saved);
+                Assert.Contains("Overwrite?", rig.Press("Select", "No"));
+                rig.Shows("Complete!");
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(old));
+            }
+            using (Rig rig = new Rig("send " + Ccl.Folder(Ccl.Damaged(Ccl.Program("FIRST", 10)))))
+            {
+                Assert.Equal("CRC error!", rig.Press("", "OK"));
+                rig.Shows("Complete!");
+                Assert.False(rig.HasDialog(SaveTitle));
+            }
+            using (Rig rig = new Rig("send " + Ccl.Folder()))
+            {
+                rig.Shows("Empty!");
+            }
+        }
+    }
+}
