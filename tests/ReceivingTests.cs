@@ -1,5 +1,7 @@
 namespace CcLinker.Tests
 {
+    using System;
+    using System.Diagnostics;
     using System.IO;
     using Xunit;
 
@@ -44,6 +46,41 @@ namespace CcLinker.Tests
             using (Rig rig = new Rig("send " + Ccl.Folder()))
             {
                 rig.Shows("Empty!");
+            }
+        }
+
+        [Fact]
+        public void PutsTheProgramOnTheClipboardInAddinMode()
+        {
+            byte[] program = Ccl.Program("FIRST", 10);
+            string folder = Ccl.Folder();
+            using (Rig rig = new Rig("send " + Ccl.Folder(program), form: false))
+            {
+                Rig.Run("sh", "-c \"printf rig | xclip -selection clipboard >/dev/null 2>&1\"");
+                ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SerialEvents.exe") + " /AddinMode");
+                info.UseShellExecute = false;
+                info.WorkingDirectory = folder;
+                using (Process addin = Process.Start(info))
+                {
+                    try
+                    {
+                        Rig.Until(() => Rig.Run("xclip", "-o -selection clipboard") == "'CcLinkerCclFile:" + BitConverter.ToString(program), "the program on the clipboard");
+                    }
+                    finally
+                    {
+                        addin.Kill();
+                    }
+                }
+                Assert.Empty(Directory.GetFiles(folder));
+            }
+        }
+
+        [Fact]
+        public void TitlesTheSaveDialogInJapanese()
+        {
+            using (Rig rig = new Rig("send " + Ccl.Folder(Ccl.Program("FIRST", 10)), culture: "ja-JP"))
+            {
+                rig.Dialog("フォルダ選択、または右クリックでフォルダ作成");
             }
         }
     }

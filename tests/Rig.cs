@@ -5,6 +5,8 @@ namespace CcLinker.Tests
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
+    using System.Drawing;
+    using System.Globalization;
     using System.IO;
     using System.IO.Ports;
     using System.Linq;
@@ -17,7 +19,8 @@ namespace CcLinker.Tests
     /// <summary>
     /// Runs a Form1 as Program.Main does, on an STA thread of its own, with the DataReceived
     /// stand-in on its port and, when given arguments, the calculator stand-in behind
-    /// /dev/ttyUSB0; reads and answers the form from the test's thread.
+    /// /dev/ttyUSB0; reads and answers the form from the test's thread. Without a form, it runs
+    /// the stand-in alone, for a program that the test starts itself.
     /// </summary>
     internal sealed class Rig : IDisposable
     {
@@ -27,7 +30,7 @@ namespace CcLinker.Tests
         private readonly Process calculator;
         private Form1 form;
 
-        public Rig(string calculator = null, string clipboard = "rig")
+        public Rig(string calculator = null, string clipboard = "rig", string culture = null, bool form = true)
         {
             File.Delete(Port);
             if (calculator != null)
@@ -47,16 +50,25 @@ namespace CcLinker.Tests
                 this.calculator.BeginErrorReadLine();
                 Until(() => File.Exists(Port), Port);
             }
+            if (!form)
+            {
+                return;
+            }
             typeof(Form1).TypeInitializer.Invoke(null, null);
             ManualResetEvent created = new ManualResetEvent(false);
             this.thread = new Thread(() =>
             {
+                if (culture != null)
+                {
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+                }
                 Clipboard.SetText(clipboard);
                 this.form = new Form1();
                 SerialEvents.Raise((SerialPort)typeof(Form1).GetField("serialPort1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this.form));
                 this.form.HandleCreated += (sender, e) => created.Set();
                 Application.Run(this.form);
             });
+            this.thread.IsBackground = true;
             this.thread.SetApartmentState(ApartmentState.STA);
             this.thread.Start();
             Assert.True(created.WaitOne(30000), "the form to open");
@@ -66,11 +78,6 @@ namespace CcLinker.Tests
 
         /// <summary>The checkout's top folder.</summary>
         public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
-
-        public Form1 Form
-        {
-            get { return this.form; }
-        }
 
         /// <summary>The frames the calculator stand-in has read, one line of hex each.</summary>
         public string[] Log
@@ -89,16 +96,67 @@ namespace CcLinker.Tests
             Until(() => this.Log.Count(l => l == line) >= count, "\"" + line + "\" in the stand-in's log");
         }
 
-        /// <summary>Reads a field of the form on the form's thread.</summary>
+        /// <summary>A field of the form: one of its controls, or its state.</summary>
         public T Get<T>(string field)
         {
-            FieldInfo info = typeof(Form1).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
-            return (T)this.form.Invoke(new Func<object>(() => info.GetValue(this.form)));
+            return (T)typeof(Form1).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(this.form);
         }
 
+        /// <summary>Runs that on the form's thread.</summary>
+        public T On<T>(Func<T> that)
+        {
+            return (T)this.form.Invoke(that);
+        }
+
+        /// <summary>The message box's text.</summary>
         public string Text
         {
-            get { return this.Get<TextBox>("textBox").Text; }
+            get { return this.Box("textBox"); }
+        }
+
+        public Size Size
+        {
+            get { return this.On(() => this.form.Size); }
+        }
+
+        /// <summary>Reads a box of the form.</summary>
+        public string Box(string box)
+        {
+            return this.On(() => this.Get<TextBox>(box).Text);
+        }
+
+        /// <summary>Sets a box of the form, as the user types into it.</summary>
+        public void Type(string box, string text)
+        {
+            this.On(() => this.Get<TextBox>(box).Text = text);
+        }
+
+        /// <summary>Clicks a button of the form.</summary>
+        public void Click(string button)
+        {
+            this.form.BeginInvoke(new Action(this.Get<Button>(button).PerformClick));
+        }
+
+        /// <summary>Moves the pointer to the middle of a control of the form and sends xdotool's commands there.</summary>
+        public void Xdotool(string control, string commands)
+        {
+            Control target = this.Get<Control>(control);
+            Point p = this.On(() => target.PointToScreen(new Point(target.Width / 2, target.Height / 2)));
+            Run("xdotool", "mousemove " + p.X + " " + p.Y + " " + commands);
+        }
+
+        /// <summary>Runs a command, waits for it, and returns its output.</summary>
+        public static string Run(string command, string arguments)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(command, arguments);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            using (Process process = Process.Start(info))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
         }
 
         public static void Until(Func<bool> done, string what, int seconds = 30)
@@ -152,20 +210,40 @@ namespace CcLinker.Tests
 
         /// <summary>
         /// Answers the file dialog with that title with the name it proposes in folder, and
-        /// returns that name.
+        /// returns that name; or, with all, opens folder in the dialog and chooses all its files.
         /// </summary>
-        public string Choose(string title, string folder)
+        public string Choose(string title, string folder, bool all = false)
         {
             Form dialog = this.Dialog(title);
             this.answered.Add(dialog);
-            return (string)dialog.Invoke(new Func<string>(() =>
+            Func<Func<object>, object> on = that => dialog.Invoke(that);
+            Action open = () => on(() =>
+            {
+                Controls(dialog).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                return null;
+            });
+            string proposed = (string)on(() =>
             {
                 ComboBox name = Controls(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
-                string proposed = name.Text;
-                name.Text = Path.Combine(folder, proposed);
-                Controls(dialog).OfType<Button>().First(b => b.Text == "Open").PerformClick();
-                return proposed;
-            }));
+                string was = name.Text;
+                name.Text = all ? folder : Path.Combine(folder, was);
+                return was;
+            });
+            open();
+            if (all)
+            {
+                Until(() => (bool)on(() => Controls(dialog).First(c => c.GetType().Name == "DirComboBox").Text == Path.GetFileName(folder)), folder + " in the dialog");
+                on(() =>
+                {
+                    foreach (ListViewItem item in Controls(dialog).OfType<ListView>().First().Items)
+                    {
+                        item.Selected = true;
+                    }
+                    return null;
+                });
+                open();
+            }
+            return proposed;
         }
 
         /// <summary>Waits until Application.Run has returned on the form's thread.</summary>
@@ -176,13 +254,20 @@ namespace CcLinker.Tests
 
         public void Dispose()
         {
-            for (int i = 0; this.thread.IsAlive && i < 40; i++)
+            for (int i = 0; this.thread != null && this.thread.IsAlive && i < 40; i++)
             {
                 try
                 {
-                    foreach (Form open in this.OpenDialogs().Concat(new Form[] { this.form }))
+                    // Dialogs first: a form closed under its dialog never leaves Application.Run.
+                    Form[] open = this.OpenDialogs();
+                    foreach (Form dialog in open)
                     {
-                        open.BeginInvoke(new Action(open.Close));
+                        Button cancel = Controls(dialog).OfType<Button>().FirstOrDefault(b => b.Text == "Cancel");
+                        dialog.BeginInvoke(cancel != null ? new Action(cancel.PerformClick) : dialog.Close);
+                    }
+                    if (open.Length == 0)
+                    {
+                        this.form.BeginInvoke(new Action(this.form.Close));
                     }
                 }
                 catch (Exception)
