@@ -64,7 +64,7 @@ namespace CcLinker.Tests
                 }
                 Clipboard.SetText(clipboard);
                 this.form = new Form1();
-                SerialEvents.Raise((SerialPort)typeof(Form1).GetField("serialPort1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this.form));
+                SerialEvents.Raise(this.Get<SerialPort>("serialPort1"));
                 this.form.HandleCreated += (sender, e) => created.Set();
                 Application.Run(this.form);
             });
