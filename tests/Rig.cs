@@ -35,7 +35,7 @@ namespace CcLinker.Tests
             File.Delete(Port);
             if (calculator != null)
             {
-                string exe = Path.Combine(Root, "stubs/Calculator/bin/Debug/net48/Calculator.exe");
+                string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/Calculator/bin/Debug/net48/Calculator.exe"));
                 ProcessStartInfo info = new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " \"EXEC:mono " + exe + " " + calculator + "\"");
                 info.UseShellExecute = false;
                 info.RedirectStandardError = true;
@@ -75,9 +75,6 @@ namespace CcLinker.Tests
         }
 
         public const string Port = "/dev/ttyUSB0";
-
-        /// <summary>The checkout's top folder.</summary>
-        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
 
         /// <summary>The frames the calculator stand-in has read, one line of hex each.</summary>
         public string[] Log
@@ -159,9 +156,9 @@ namespace CcLinker.Tests
             }
         }
 
-        public static void Until(Func<bool> done, string what, int seconds = 30)
+        public static void Until(Func<bool> done, string what)
         {
-            DateTime end = DateTime.Now.AddSeconds(seconds);
+            DateTime end = DateTime.Now.AddSeconds(30);
             while (!done())
             {
                 Assert.True(DateTime.Now < end, "timed out waiting for " + what);
@@ -175,7 +172,7 @@ namespace CcLinker.Tests
             Until(() => Occurrences(this.Text, text) >= count, "\"" + text + "\" in:\r\n" + this.Text);
         }
 
-        public static int Occurrences(string s, string part)
+        private static int Occurrences(string s, string part)
         {
             int n = 0;
             for (int i = s.IndexOf(part); i >= 0; i = s.IndexOf(part, i + 1))
@@ -186,10 +183,10 @@ namespace CcLinker.Tests
         }
 
         /// <summary>Waits for a dialog not answered before, with that caption, and returns it.</summary>
-        public Form Dialog(string caption, int seconds = 30)
+        public Form Dialog(string caption)
         {
             Form found = null;
-            Until(() => (found = this.OpenDialogs().FirstOrDefault(f => f.Text == caption)) != null, "a dialog \"" + caption + "\"", seconds);
+            Until(() => (found = this.OpenDialogs().FirstOrDefault(f => f.Text == caption)) != null, "a dialog \"" + caption + "\"");
             return found;
         }
 
