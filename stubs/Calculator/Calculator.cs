@@ -99,8 +99,7 @@ namespace Stubs
                 }
                 else if (Same(frame, Overwrite))
                 {
-                    program = new List<byte>(waiting);
-                    programs.Add(new KeyValuePair<string, List<byte>>(Name(waiting), program));
+                    program = Begin(programs, waiting);
                     Write(Ack);
                 }
                 else if (Same(frame, Skip))
@@ -138,8 +137,7 @@ namespace Stubs
                     }
                     else
                     {
-                        program = new List<byte>(frame);
-                        programs.Add(new KeyValuePair<string, List<byte>>(Name(frame), program));
+                        program = Begin(programs, frame);
                         Write(Ack);
                     }
                 }
@@ -152,6 +150,14 @@ namespace Stubs
                     programs.Clear();
                 }
             }
+        }
+
+        /// <summary>Starts a program that the calculator keeps, with its header packet.</summary>
+        private static List<byte> Begin(List<KeyValuePair<string, List<byte>>> programs, byte[] header)
+        {
+            List<byte> program = new List<byte>(header);
+            programs.Add(new KeyValuePair<string, List<byte>>(Name(header), program));
+            return program;
         }
 
         private static byte[] Frame(byte code, string text)
