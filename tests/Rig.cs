@@ -230,9 +230,12 @@ namespace CcLinker.Tests
             if (all)
             {
                 Until(() => (bool)on(() => Controls(dialog).First(c => c.GetType().Name == "DirComboBox").Text == Path.GetFileName(folder)), folder + " in the dialog");
+                ListView list = (ListView)on(() => Controls(dialog).OfType<ListView>().First());
+                int files = Directory.GetFiles(folder).Length;
+                Until(() => (bool)on(() => list.Items.Count == files), "the files of " + folder + " in the dialog");
                 on(() =>
                 {
-                    foreach (ListViewItem item in Controls(dialog).OfType<ListView>().First().Items)
+                    foreach (ListViewItem item in list.Items)
                     {
                         item.Selected = true;
                     }
