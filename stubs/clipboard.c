@@ -1,7 +1,7 @@
 /* Stand-in for the Windows clipboard, which is never missing: Mono finds no clipboard at all
    while nothing owns the X clipboard, as after the program empties it. Run by stubs/run, this
    puts an empty text there (with xclip) whenever the X clipboard has no owner, asking the
-   X server alone, never the owner; it ends with the display. */
+   X server alone, never the owner; stubs/run ends it when its command ends. */
 #include <stdlib.h>
 #include <unistd.h>
 #include <X11/Xlib.h>
