@@ -55,7 +55,7 @@ namespace CcLinker.Tests
                 return;
             }
             typeof(Form1).TypeInitializer.Invoke(null, null);
-            ManualResetEvent created = new ManualResetEvent(false);
+            ManualResetEvent shown = new ManualResetEvent(false);
             this.thread = new Thread(() =>
             {
                 if (culture != null)
@@ -65,13 +65,13 @@ namespace CcLinker.Tests
                 Clipboard.SetText(clipboard);
                 this.form = new Form1();
                 SerialEvents.Raise(this.Get<SerialPort>("serialPort1"));
-                this.form.HandleCreated += (sender, e) => created.Set();
+                this.form.Shown += (sender, e) => shown.Set();
                 Application.Run(this.form);
             });
             this.thread.IsBackground = true;
             this.thread.SetApartmentState(ApartmentState.STA);
             this.thread.Start();
-            Assert.True(created.WaitOne(30000), "the form to open");
+            Assert.True(shown.WaitOne(30000), "the form to open");
         }
 
         public const string Port = "/dev/ttyUSB0";
