@@ -28,6 +28,7 @@ namespace CcLinker.Tests
         private readonly HashSet<Form> answered = new HashSet<Form>();
         private readonly List<string> log = new List<string>();
         private readonly Process calculator;
+        private bool reading;
         private Form1 form;
 
         public Rig(string calculator = null, string clipboard = "rig", string culture = null, bool form = true)
@@ -44,11 +45,19 @@ namespace CcLinker.Tests
                 {
                     lock (this.log)
                     {
-                        this.log.Add(e.Data);
+                        if (e.Data == "reading")
+                        {
+                            this.reading = true;
+                        }
+                        else
+                        {
+                            this.log.Add(e.Data);
+                        }
                     }
                 };
                 this.calculator.BeginErrorReadLine();
-                Until(() => File.Exists(Port), Port);
+                // A real adapter answers at once: the program starts once the stand-in reads its port.
+                Until(() => this.reading && File.Exists(Port), "the calculator stand-in reading " + Port);
             }
             if (!form)
             {

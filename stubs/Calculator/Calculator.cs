@@ -1,6 +1,7 @@
 // Stand-in for the USB serial adapter and the fx-5800P calculator behind it, a device that is not
 // rebuilt: it reads the program's frames on stdin, answers each on stdout in one write, and logs
-// every frame it reads as a line of hex on stderr.
+// every frame it reads as a line of hex on stderr, after a line "reading" just before its first
+// read.
 //   (no arguments)         not in link mode: answers only the adapter's parameter packet
 //   send DIR               the calculator's Send, with the programs of the .ccl files in DIR
 //   receive DIR [BYTES]    the calculator's Receive, into DIR; memory is full at BYTES
@@ -50,6 +51,7 @@ namespace Stubs
             byte[] waiting = null;
             int step = 0;
             byte[] frame;
+            Console.Error.WriteLine("reading");
             while ((frame = ReadFrame()) != null)
             {
                 Console.Error.WriteLine(BitConverter.ToString(frame).Replace('-', ' '));
