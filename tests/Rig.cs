@@ -24,14 +24,39 @@ namespace CcLinker.Tests
     /// </summary>
     internal sealed class Rig : IDisposable
     {
-        private readonly Thread thread;
+        private static Rig last;
         private readonly HashSet<Form> answered = new HashSet<Form>();
         private readonly List<string> log = new List<string>();
-        private readonly Process calculator;
+        private Thread thread;
+        private Thread events;
+        private Process calculator;
         private bool reading;
         private Form1 form;
 
         public Rig(string calculator = null, string clipboard = "rig", string culture = null, bool form = true)
+        {
+            Assert.False(last != null && last.Running, "the program of the test before is still running");
+            last = this;
+            try
+            {
+                this.Start(calculator, clipboard, culture, form);
+            }
+            catch (Exception)
+            {
+                this.Dispose();
+                throw;
+            }
+        }
+
+        public const string Port = "/dev/ttyUSB0";
+
+        /// <summary>The program's form thread and its DataReceived thread, or a box or dialog of it, are still there.</summary>
+        private bool Running
+        {
+            get { return (this.thread != null && this.thread.IsAlive) || (this.events != null && this.events.IsAlive) || Forms().Length > 0; }
+        }
+
+        private void Start(string calculator, string clipboard, string culture, bool form)
         {
             File.Delete(Port);
             if (calculator != null)
@@ -73,7 +98,7 @@ namespace CcLinker.Tests
                 }
                 Clipboard.SetText(clipboard);
                 this.form = new Form1();
-                SerialEvents.Raise(this.Get<SerialPort>("serialPort1"));
+                this.events = SerialEvents.Raise(this.Get<SerialPort>("serialPort1"), Thread.CurrentThread);
                 this.form.Shown += (sender, e) => shown.Set();
                 Application.Run(this.form);
             });
@@ -82,8 +107,6 @@ namespace CcLinker.Tests
             this.thread.Start();
             Assert.True(shown.WaitOne(30000), "the form to open");
         }
-
-        public const string Port = "/dev/ttyUSB0";
 
         /// <summary>The frames the calculator stand-in has read, one line of hex each.</summary>
         public string[] Log
@@ -261,28 +284,45 @@ namespace CcLinker.Tests
             Until(() => !this.thread.IsAlive, "the program to end");
         }
 
+        /// <summary>
+        /// Ends the program: each of its boxes and dialogs through its own thread, then its form;
+        /// then the calculator stand-in. Fails when the program is still there after that.
+        /// </summary>
         public void Dispose()
         {
-            for (int i = 0; this.thread != null && this.thread.IsAlive && i < 40; i++)
+            for (int i = 0; this.thread != null && this.Running && i < 40; i++)
             {
-                try
+                foreach (Form dialog in Forms())
                 {
-                    // Dialogs first: a form closed under its dialog never leaves Application.Run.
-                    Form[] open = this.OpenDialogs();
-                    foreach (Form dialog in open)
+                    try
                     {
                         Button cancel = Controls(dialog).OfType<Button>().FirstOrDefault(b => b.Text == "Cancel");
                         dialog.BeginInvoke(cancel != null ? new Action(cancel.PerformClick) : dialog.Close);
                     }
-                    if (open.Length == 0)
+                    catch (Exception)
                     {
-                        this.form.BeginInvoke(new Action(this.form.Close));
+                        // It closed meanwhile.
                     }
+                }
+                // A form closed from a dialog's message loop never leaves Application.Run: Mono
+                // turns that loop once more after its dialog closes, and runs it while it shows the
+                // dialog, before the dialog is listed; so the form closes from the outermost loop.
+                try
+                {
+                    this.form.BeginInvoke(new Action(() =>
+                    {
+                        if (new StackTrace().GetFrames().Count(f => f.GetMethod().Name == "RunLoop") == 1)
+                        {
+                            this.form.Close();
+                        }
+                    }));
                 }
                 catch (Exception)
                 {
+                    // It closed meanwhile.
                 }
-                this.thread.Join(250);
+                // The DataReceived thread ends after the form's thread.
+                (this.events ?? this.thread).Join(250);
             }
             if (this.calculator != null)
             {
@@ -293,13 +333,24 @@ namespace CcLinker.Tests
                 this.calculator.WaitForExit();
             }
             File.Delete(Port);
+            Assert.False(this.Running, "the program to end");
         }
 
+        /// <summary>The visible forms of the process but the program's main form.</summary>
+        private static Form[] Forms()
+        {
+            lock (Application.OpenForms)
+            {
+                return Application.OpenForms.Cast<Form>().Where(f => !(f is Form1) && f.Visible).ToArray();
+            }
+        }
+
+        /// <summary>The dialogs of the program's thread not answered before.</summary>
         private Form[] OpenDialogs()
         {
             try
             {
-                return (Form[])this.form.Invoke(new Func<Form[]>(() => Application.OpenForms.Cast<Form>().Where(f => f != this.form && f.Visible && !this.answered.Contains(f)).ToArray()));
+                return (Form[])this.form.Invoke(new Func<Form[]>(() => Forms().Where(f => !f.InvokeRequired && !this.answered.Contains(f)).ToArray()));
             }
             catch (Exception)
             {

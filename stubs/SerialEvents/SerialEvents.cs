@@ -1,7 +1,8 @@
 // Stand-in for the SerialPort.DataReceived event, which Windows raises from a thread of its own
 // and Mono never raises: a thread raises it through Mono's own internal raiser while the port is
-// open and has bytes to read. Main starts that on the form's port, then runs the program's own
-// entry point, so that its start and its arguments (/AddinMode) are the program's own.
+// open and has bytes to read, until the program's thread ends. Main starts that on the form's
+// port, then runs the program's own entry point, so that its start and its arguments
+// (/AddinMode) are the program's own.
 namespace Stubs
 {
     using System;
@@ -14,14 +15,14 @@ namespace Stubs
 
     public static class SerialEvents
     {
-        /// <summary>Raises DataReceived on the port every 2 ms or so that it has bytes to read, for as long as the process runs.</summary>
-        public static void Raise(SerialPort port)
+        /// <summary>Raises DataReceived on the port every 2 ms or so that it has bytes to read, for as long as the program's thread runs.</summary>
+        public static Thread Raise(SerialPort port, Thread program)
         {
             MethodInfo raise = typeof(SerialPort).GetMethod("OnDataReceived", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(SerialDataReceivedEventArgs) }, null);
             object[] args = { Activator.CreateInstance(typeof(SerialDataReceivedEventArgs), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { SerialData.Chars }, null) };
             Thread thread = new Thread(() =>
             {
-                while (true)
+                while (program.IsAlive)
                 {
                     try
                     {
@@ -39,11 +40,13 @@ namespace Stubs
             });
             thread.IsBackground = true;
             thread.Start();
+            return thread;
         }
 
         [STAThread]
         public static void Main()
         {
+            Thread program = Thread.CurrentThread;
             Thread watch = new Thread(() =>
             {
                 Form1 form = null;
@@ -59,7 +62,7 @@ namespace Stubs
                         // The list changed while it was read.
                     }
                 }
-                Raise((SerialPort)typeof(Form1).GetField("serialPort1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
+                Raise((SerialPort)typeof(Form1).GetField("serialPort1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form), program);
             });
             watch.IsBackground = true;
             watch.Start();
