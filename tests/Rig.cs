@@ -333,7 +333,7 @@ namespace CcLinker.Tests
                 this.calculator.WaitForExit();
             }
             File.Delete(Port);
-            Assert.False(this.Running, "the program to end");
+            Assert.False(this.Running, "the program did not end");
         }
 
         /// <summary>The visible forms of the process but the program's main form.</summary>
