@@ -122,7 +122,7 @@ namespace CcLinker.Tests
 
         public void Logged(string line, int count = 1)
         {
-            Until(() => this.Log.Count(l => l == line) >= count, "\"" + line + "\" in the stand-in's log");
+            this.Wait(() => this.Log.Count(l => l == line) >= count, "\"" + line + "\" in the stand-in's log");
         }
 
         /// <summary>A field of the form: one of its controls, or its state.</summary>
@@ -188,20 +188,43 @@ namespace CcLinker.Tests
             }
         }
 
-        public static void Until(Func<bool> done, string what)
+        /// <summary>Waits until done; when it gives up, says what for and, given then, what then tells at that time.</summary>
+        public static void Until(Func<bool> done, string what, Func<string> then = null)
         {
             DateTime end = DateTime.Now.AddSeconds(30);
             while (!done())
             {
-                Assert.True(DateTime.Now < end, "timed out waiting for " + what);
+                if (DateTime.Now >= end)
+                {
+                    Assert.Fail("timed out waiting for " + what + (then == null ? "" : then()));
+                }
                 Thread.Sleep(50);
             }
+        }
+
+        /// <summary>Waits until done; when it gives up, says what the program and the stand-in show then.</summary>
+        private void Wait(Func<bool> done, string what)
+        {
+            Until(done, what, () =>
+            {
+                string text;
+                try
+                {
+                    text = this.Text;
+                }
+                catch (Exception e)
+                {
+                    text = e.Message;
+                }
+                string boxes = string.Concat(Forms().Select(f => "\r\n\"" + f.Text + "\": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f)));
+                return "\r\nThe message box:\r\n" + text + "\r\nThe stand-in's log:\r\n" + string.Join("\r\n", this.Log) + "\r\nThe open boxes and dialogs:" + boxes;
+            });
         }
 
         /// <summary>Waits until the message box shows text as often as count.</summary>
         public void Shows(string text, int count = 1)
         {
-            Until(() => Occurrences(this.Text, text) >= count, "\"" + text + "\" in:\r\n" + this.Text);
+            this.Wait(() => Occurrences(this.Text, text) >= count, "\"" + text + "\"");
         }
 
         private static int Occurrences(string s, string part)
@@ -218,7 +241,7 @@ namespace CcLinker.Tests
         public Form Dialog(string caption)
         {
             Form found = null;
-            Until(() => (found = this.OpenDialogs().FirstOrDefault(f => f.Text == caption)) != null, "a dialog \"" + caption + "\"");
+            this.Wait(() => (found = this.OpenDialogs().FirstOrDefault(f => f.Text == caption)) != null, "a dialog \"" + caption + "\"");
             return found;
         }
 
@@ -261,10 +284,10 @@ namespace CcLinker.Tests
             open();
             if (all)
             {
-                Until(() => (bool)on(() => Controls(dialog).First(c => c.GetType().Name == "DirComboBox").Text == Path.GetFileName(folder)), folder + " in the dialog");
+                this.Wait(() => (bool)on(() => Controls(dialog).First(c => c.GetType().Name == "DirComboBox").Text == Path.GetFileName(folder)), folder + " in the dialog");
                 ListView list = (ListView)on(() => Controls(dialog).OfType<ListView>().First());
                 int files = Directory.GetFiles(folder).Length;
-                Until(() => (bool)on(() => list.Items.Count == files), "the files of " + folder + " in the dialog");
+                this.Wait(() => (bool)on(() => list.Items.Count == files), "the files of " + folder + " in the dialog");
                 on(() =>
                 {
                     foreach (ListViewItem item in list.Items)
@@ -281,7 +304,7 @@ namespace CcLinker.Tests
         /// <summary>Waits until Application.Run has returned on the form's thread.</summary>
         public void Ended()
         {
-            Until(() => !this.thread.IsAlive, "the program to end");
+            this.Wait(() => !this.thread.IsAlive, "the program to end");
         }
 
         /// <summary>
