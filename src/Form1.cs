@@ -1938,8 +1938,9 @@ namespace CcLinker
                     serialINC++;
                 }
                 // serialINC counts ticks without incoming data. At 127 ticks the transfer is
-                // abandoned, and in receive states every 64th silent tick re-sends an
-                // acknowledgement.
+                // abandoned, and in receive states the 64th silent tick re-sends an
+                // acknowledgement. It is 0 here when a frame arrived during this tick, as the
+                // serial thread resets it: no silence, so no acknowledgement.
                 if (serialINC >= 0x7f)
                 {
                     CasioStatus = 0;
@@ -1947,7 +1948,7 @@ namespace CcLinker
                     this.progressBar1.Value = 0;
                     this.textBox.AppendText("\r\nTime Out!");
                 }
-                else if (((serialINC & 0x3f) == 0) && (CasioStatus >= 0x11))
+                else if ((serialINC == 0x40) && (CasioStatus >= 0x11))
                 {
                     serialWrite(Casio06h00070);
                 }
