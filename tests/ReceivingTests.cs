@@ -25,6 +25,19 @@ namespace CcLinker.Tests
         }
 
         [Fact]
+        public void AcknowledgesAgainAfterSilenceWhenAnAcknowledgementIsLost()
+        {
+            byte[] program = Ccl.Program("FIRST", 10);
+            string saved = Ccl.Folder();
+            using (Rig rig = new Rig("send " + Ccl.Folder(program) + " lose"))
+            {
+                rig.Choose(SaveTitle, saved);
+                rig.Shows("Complete!");
+                Assert.Equal(program, File.ReadAllBytes(Path.Combine(saved, Ccl.FileName("FIRST", 10))));
+            }
+        }
+
+        [Fact]
         public void AsksBeforeOverwritingRejectsDamagedProgramsAndReportsEmpty()
         {
             string saved = Ccl.Folder();

@@ -3,7 +3,8 @@
 // every frame it reads as a line of hex on stderr, after a line "reading" just before its first
 // read.
 //   (no arguments)         not in link mode: answers only the adapter's parameter packet
-//   send DIR               the calculator's Send, with the programs of the .ccl files in DIR
+//   send DIR [lose]        the calculator's Send, with the programs of the .ccl files in DIR;
+//                          with lose, the line loses the PC's first acknowledgement of a packet
 //   receive DIR [BYTES]    the calculator's Receive, into DIR; memory is full at BYTES
 namespace Stubs
 {
@@ -50,6 +51,7 @@ namespace Stubs
             List<byte> program = null;
             byte[] waiting = null;
             int step = 0;
+            bool lose = mode == "send" && args.Length > 2 && args[2] == "lose";
             byte[] frame;
             Console.Error.WriteLine("reading");
             while ((frame = ReadFrame()) != null)
@@ -82,6 +84,10 @@ namespace Stubs
                     {
                         Write(Start);
                         step = 2;
+                    }
+                    else if (step == 3 && Same(frame, Ack) && lose)
+                    {
+                        lose = false;
                     }
                     else if (step == 2 || (step == 3 && Same(frame, Ack)))
                     {
