@@ -216,7 +216,7 @@ namespace CcLinker.Tests
                 {
                     text = e.Message;
                 }
-                string boxes = string.Concat(Forms().Select(f => "\r\n\"" + f.Text + "\": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f)));
+                string boxes = string.Concat(Forms().Select(f => "\r\n\"" + f.Text + "\": " + Message(f)));
                 return "\r\nThe message box:\r\n" + text + "\r\nThe stand-in's log:\r\n" + string.Join("\r\n", this.Log) + "\r\nThe open boxes and dialogs:" + boxes;
             });
         }
@@ -257,7 +257,13 @@ namespace CcLinker.Tests
             this.answered.Add(dialog);
             Button target = (Button)dialog.Invoke(new Func<Button>(() => Controls(dialog).OfType<Button>().First(b => b.Text == button)));
             dialog.BeginInvoke(new Action(target.PerformClick));
-            return (string)dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+            return Message(dialog);
+        }
+
+        /// <summary>A message box's message; null for another form.</summary>
+        private static string Message(Form box)
+        {
+            return (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(box);
         }
 
         /// <summary>
