@@ -275,11 +275,9 @@ namespace CcLinker.Tests
             Form dialog = this.Dialog(title);
             this.answered.Add(dialog);
             Func<Func<object>, object> on = that => dialog.Invoke(that);
-            Action open = () => on(() =>
-            {
-                Controls(dialog).OfType<Button>().First(b => b.Text == "Open").PerformClick();
-                return null;
-            });
+            // As Press does: a box that the click opens stops the dialog's thread, not the test's.
+            Button ok = (Button)on(() => Controls(dialog).OfType<Button>().First(b => b.Text == "Open"));
+            Action open = () => dialog.BeginInvoke(new Action(ok.PerformClick));
             string proposed = (string)on(() =>
             {
                 ComboBox name = Controls(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
