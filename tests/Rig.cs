@@ -255,9 +255,18 @@ namespace CcLinker.Tests
         {
             Form dialog = this.Dialog(caption);
             this.answered.Add(dialog);
+            ClickButton(dialog, button);
+            return Message(dialog);
+        }
+
+        /// <summary>
+        /// Clicks a dialog's button by its text without waiting for the click: a box that the
+        /// click opens stops the dialog's thread, not the test's, and the next wait names it.
+        /// </summary>
+        private static void ClickButton(Form dialog, string button)
+        {
             Button target = (Button)dialog.Invoke(new Func<Button>(() => Controls(dialog).OfType<Button>().First(b => b.Text == button)));
             dialog.BeginInvoke(new Action(target.PerformClick));
-            return Message(dialog);
         }
 
         /// <summary>A message box's message; null for another form.</summary>
@@ -275,9 +284,7 @@ namespace CcLinker.Tests
             Form dialog = this.Dialog(title);
             this.answered.Add(dialog);
             Func<Func<object>, object> on = that => dialog.Invoke(that);
-            // As Press does: a box that the click opens stops the dialog's thread, not the test's.
-            Button ok = (Button)on(() => Controls(dialog).OfType<Button>().First(b => b.Text == "Open"));
-            Action open = () => dialog.BeginInvoke(new Action(ok.PerformClick));
+            Action open = () => ClickButton(dialog, "Open");
             string proposed = (string)on(() =>
             {
                 ComboBox name = Controls(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
