@@ -66,7 +66,7 @@ namespace CcLinker
         private static byte[] Casio15h0306D = new byte[] { 6, 0x15, 0x30, 0x33, 0x30, 0x36, 0x44 };
         private static byte[] Casio15h0406C = new byte[] { 6, 0x15, 0x30, 0x34, 0x30, 0x36, 0x43 };
         private static byte[] Casio18h00070 = new byte[] { 6, 0x18, 0x30, 0x30, 0x30, 0x37, 0x30 };
-        private static byte[] Casio18h0106F = new byte[] { 6, 0x18, 0x30, 0x30, 0x30, 0x37, 0x30 };
+        private static byte[] Casio18h0106F = new byte[] { 6, 0x18, 0x30, 0x31, 0x30, 0x36, 70 };
         private static byte[] Casio18h0206E = new byte[] { 6, 0x18, 0x30, 0x32, 0x30, 0x36, 0x45 };
         private static byte[] Casio05herror = new byte[] { 5, 0x81, 0x11, 0x11, 0xf1, 0x19 };
         private static byte[] CasioId = new byte[] { 
@@ -260,6 +260,7 @@ namespace CcLinker
                         Graphics graphics = base.CreateGraphics();
                         base.Width = (int)(615f * (graphics.DpiX / 96f));
                         base.Height = (int)(335f * (graphics.DpiY / 96f));
+                        graphics.Dispose();
                     }
                     else
                     {
@@ -269,6 +270,7 @@ namespace CcLinker
                         Graphics graphics2 = base.CreateGraphics();
                         base.Width = (int)(315f * (graphics2.DpiX / 96f));
                         base.Height = (int)(335f * (graphics2.DpiY / 96f));
+                        graphics2.Dispose();
                     }
                     ControlFlag = false;
                 }

@@ -27,7 +27,7 @@ namespace CcLinker.Tests
             {
                 rig.Shows("Found:" + Rig.Port + "\r\nReady");
                 rig.Logged("06 05 30 30 30 37 30");
-                Assert.Equal(new[] { "C0 3F 1C E3 B9 46 07 F8 7F 80", "06 18 30 30 30 37 30", "06 05 30 30 30 37 30" }, rig.Log.Take(3));
+                Assert.Equal(new[] { "C0 3F 1C E3 B9 46 07 F8 7F 80", "06 18 30 31 30 36 46", "06 05 30 30 30 37 30" }, rig.Log.Take(3));
             }
         }
     }

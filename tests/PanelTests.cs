@@ -9,7 +9,7 @@ namespace CcLinker.Tests
 
     public class PanelTests
     {
-        private const string Reset = "06 18 30 30 30 37 30";
+        private const string Reset = "06 18 30 31 30 36 46";
         private const string Poll = "06 05 30 30 30 37 30";
 
         [Fact]
