@@ -1476,15 +1476,15 @@ namespace CcLinker
         private int PackSend()
         {
             SendBuffer = new byte[0];
-            int num = 0x80;
+            int next = 0x80;
             // Blocks are chained while their header has bit 0x80 set; the first header without
             // that bit ends the packet, and the whole packet is written in one call.
-            while (num == 0x80)
+            while (next == 0x80)
             {
-                num = this.PartPack();
+                next = this.PartPack();
             }
             serialWrite(SendBuffer);
-            return num;
+            return next;
         }
 
         /// <summary>
@@ -1494,17 +1494,16 @@ namespace CcLinker
         /// </summary>
         private int PartPack()
         {
-            int num;
+            int next;
             try
             {
-                int sourceIndex = programBuffer[imanoIchi] & 0x80;
+                next = programBuffer[imanoIchi] & 0x80;
                 int length = programBuffer[imanoIchi] & 0x3f;
                 length++;
                 int destinationIndex = SendBuffer.Length;
                 Array.Resize<byte>(ref SendBuffer, SendBuffer.Length + length);
                 Array.Copy(programBuffer, imanoIchi, SendBuffer, destinationIndex, length);
                 imanoIchi += length;
-                num = sourceIndex;
             }
             catch (Exception exception)
             {
@@ -1513,7 +1512,7 @@ namespace CcLinker
                 // 0xFF also ends the chaining loop in PackSend, because it is not 0x80.
                 return 0xff;
             }
-            return num;
+            return next;
         }
 
         /// <summary>
