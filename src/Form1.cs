@@ -2007,49 +2007,49 @@ namespace CcLinker
         {
             try
             {
-                int num2 = 0;
-                int num3 = 2;
+                int sum = 0;
+                int position = 2;
                 int index = 0;
                 // Payload length is read as three hex-text digits at offsets 6..8 of the packet
                 // (most significant first), plus 7 to cover the bytes summed from offset 2.
                 // Example: digits "0","2","A" give 0x02A + 7 = 49 bytes summed.
-                int num5 = ((this.byte2dec(programBuffer[imanoIchi + 8]) + (this.byte2dec(programBuffer[imanoIchi + 7]) * 0x10)) + (this.byte2dec(programBuffer[imanoIchi + 6]) * 0x100)) + 7;
-                for (index = imanoIchi + 2; num5 != 0; num5--)
+                int count = ((this.byte2dec(programBuffer[imanoIchi + 8]) + (this.byte2dec(programBuffer[imanoIchi + 7]) * 0x10)) + (this.byte2dec(programBuffer[imanoIchi + 6]) * 0x100)) + 7;
+                for (index = imanoIchi + 2; count != 0; count--)
                 {
                     // Every 64th byte position is a block header inside the packed stream, so it
                     // is stepped over and never added to the sum.
-                    if ((num3 & 0x3f) == 0)
+                    if ((position & 0x3f) == 0)
                     {
-                        num3++;
+                        position++;
                         index++;
                     }
-                    num3++;
-                    num2 += programBuffer[index++];
+                    position++;
+                    sum += programBuffer[index++];
                 }
                 // The running sum is kept to its low byte so that adding the two-digit hex
                 // checksum yields zero when the packet is intact.
-                num2 &= 0xff;
-                if ((num3 & 0x3f) == 0)
+                sum &= 0xff;
+                if ((position & 0x3f) == 0)
                 {
                     index++;
                 }
                 // The checksum is stored as two hex-text digits; each may also sit just past a
                 // 64-byte block boundary, hence the extra skips.
-                int num6 = this.byte2dec(programBuffer[index]) * 0x10;
-                if ((++num3 & 0x3f) == 0)
+                int checksum = this.byte2dec(programBuffer[index]) * 0x10;
+                if ((++position & 0x3f) == 0)
                 {
                     index++;
                 }
                 index++;
-                num6 += this.byte2dec(programBuffer[index]);
-                index = ++index;
+                checksum += this.byte2dec(programBuffer[index]);
+                index++;
                 imanoIchi = index;
                 // The packet is accepted only when (sum of payload + stored checksum) & 0xFF is
                 // zero. Example: payload sum 0x1C3 keeps 0xC3, and a stored checksum of 0x3D gives
                 // 0x100, whose low byte is 0.
-                num2 += num6;
-                num2 &= 0xff;
-                if (num2 != 0)
+                sum += checksum;
+                sum &= 0xff;
+                if (sum != 0)
                 {
                     // Bits 0..5 count bad packets; a count of 64 or more would spill into the 0x40
                     // flag and stop the loop early.
