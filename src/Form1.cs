@@ -211,9 +211,8 @@ namespace CcLinker
         /// </summary>
         private int ByteHikaku(byte[] byte1, byte[] byte2, int HikakuSu)
         {
-            int length = byte2.Length;
-            int num2 = 0;
-            if (length <= HikakuSu)
+            int result = 0;
+            if (byte2.Length <= HikakuSu)
             {
                 return 0xff;
             }
@@ -221,10 +220,10 @@ namespace CcLinker
             {
                 if (byte1[i] != byte2[i])
                 {
-                    num2 = 1;
+                    result = 1;
                 }
             }
-            return num2;
+            return result;
         }
 
         private string Byte2Hex(int ivalue)
