@@ -346,16 +346,15 @@ namespace CcLinker
                 IDataObject dataObject = Clipboard.GetDataObject();
                 if (dataObject.GetDataPresent(DataFormats.Text))
                 {
-                    string str = "'CcEditorCclFile:";
-                    int startIndex = str.Length;
+                    string prefix = "'CcEditorCclFile:";
+                    int startIndex = prefix.Length;
                     string s = (string) dataObject.GetData(DataFormats.Text);
                     if (s.Length >= startIndex)
                     {
-                        if (s.Substring(0, startIndex) == str)
+                        if (s.Substring(0, startIndex) == prefix)
                         {
                             Clipboard.SetDataObject(new DataObject());
-                            int num2 = s.Length;
-                            s = s.Substring(startIndex, num2 - startIndex);
+                            s = s.Substring(startIndex, s.Length - startIndex);
                             s = s.Replace("-", "");
                             string text;
                             if (JpFlag)
@@ -370,26 +369,26 @@ namespace CcLinker
                             {
                                 // Two hex characters make one byte; an odd trailing character is
                                 // ignored.
-                                int num3 = s.Length / 2;
-                                programBuffer = new byte[num3];
+                                int length = s.Length / 2;
+                                programBuffer = new byte[length];
                                 int index = 0;
-                                for (int i = 0; i < num3; i++)
+                                for (int i = 0; i < length; i++)
                                 {
                                     programBuffer[i] = Convert.ToByte(s.Substring(index, 2), 0x10);
                                     index += 2;
                                 }
                                 // SumCRCHikaku moves imanoIchi to the end of the buffer, so it is
                                 // reset to 0 before sending starts.
-                                int num1 = SumCRCHikaku();
-                                if ((num1 & 0x3f) != 0)
+                                int status = SumCRCHikaku();
+                                if ((status & 0x3f) != 0)
                                 {
                                     MessageBox.Show("CRC error!");
                                 }
-                                else if ((num1 & 0x40) == 0x40)
+                                else if ((status & 0x40) == 0x40)
                                 {
                                     MessageBox.Show("File error!");
                                 }
-                                else if (num1 == 0x80)
+                                else if (status == 0x80)
                                 {
                                     imanoIchi = 0;
                                     ErrStatus = 0;
@@ -1363,14 +1362,14 @@ namespace CcLinker
             try
             {
                 string str = "";
-                int num = this.SumCRCHikaku();
-                if (num != 0x80)
+                int status = this.SumCRCHikaku();
+                if (status != 0x80)
                 {
-                    if ((num & 0x3f) != 0)
+                    if ((status & 0x3f) != 0)
                     {
                         str = "CRC error!";
                     }
-                    else if ((num & 0x40) == 0x40)
+                    else if ((status & 0x40) == 0x40)
                     {
                         str = "File error!";
                     }
@@ -1386,19 +1385,19 @@ namespace CcLinker
                 }
                 if (File.Exists(str))
                 {
-                    string str2;
-                    string str3;
+                    string text;
+                    string text2;
                     if (JpFlag)
                     {
-                        str2 = "同名のファイルがあります。[";
-                        str3 = "]\r\n上書きしますか？";
+                        text = "同名のファイルがあります。[";
+                        text2 = "]\r\n上書きしますか？";
                     }
                     else
                     {
-                        str2 = "Already Exists.[";
-                        str3 = "]\r\nOverwrite?\r\n:Yes:No:Cancel";
+                        text = "Already Exists.[";
+                        text2 = "]\r\nOverwrite?\r\n:Yes:No:Cancel";
                     }
-                    DialogResult result = MessageBox.Show(str2 + str + str3, "Select", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2, MessageBoxOptions.DefaultDesktopOnly);
+                    DialogResult result = MessageBox.Show(text + str + text2, "Select", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2, MessageBoxOptions.DefaultDesktopOnly);
                     if (result == DialogResult.Yes)
                     {
                         File.WriteAllBytes(str, programBuffer);
@@ -1546,8 +1545,8 @@ namespace CcLinker
                             {
                                 TransmitNo = 0;
                                 programBuffer = File.ReadAllBytes(allFileNames[TransmitNo]);
-                                int num2 = this.SumCRCHikaku();
-                                if ((num2 & 0x3f) != 0)
+                                int status = this.SumCRCHikaku();
+                                if ((status & 0x3f) != 0)
                                 {
                                     msgWork = "\r\nCRC error!";
                                     serialWrite(Casio18h0206E);
@@ -1555,7 +1554,7 @@ namespace CcLinker
                                     CasioStatus = 6;
                                     break;
                                 }
-                                if ((num2 & 0x40) == 0x40)
+                                if ((status & 0x40) == 0x40)
                                 {
                                     msgWork = "\r\nFile error!";
                                     serialWrite(Casio18h0206E);
@@ -1563,7 +1562,7 @@ namespace CcLinker
                                     CasioStatus = 6;
                                     break;
                                 }
-                                if (num2 == 0x80)
+                                if (status == 0x80)
                                 {
                                     imanoIchi = 0;
                                     ErrStatus = 0;
@@ -1592,19 +1591,19 @@ namespace CcLinker
                     {
                         this.FileParamater(programBuffer);
                         msgWork = "\r\nAlready Exists\r\n[" + PrgNameDake + "]\r\nOverwrite?\r\nYes/No/Cancel";
-                        string str5;
-                        string str6;
+                        string text;
+                        string text2;
                         if (JpFlag)
                         {
-                            str5 = "同名のファイルがあります。[";
-                            str6 = "]\r\n上書きしますか？";
+                            text = "同名のファイルがあります。[";
+                            text2 = "]\r\n上書きしますか？";
                         }
                         else
                         {
-                            str5 = "Already Exists.[";
-                            str6 = "]Overwrite?";
+                            text = "Already Exists.[";
+                            text2 = "]Overwrite?";
                         }
-                        DialogResult result = MessageBox.Show(str5 + PrgNameDake + str6, "Select", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2, MessageBoxOptions.DefaultDesktopOnly);
+                        DialogResult result = MessageBox.Show(text + PrgNameDake + text2, "Select", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2, MessageBoxOptions.DefaultDesktopOnly);
                         if (result == DialogResult.Yes)
                         {
                             msgWork = "\r\nYes Selected!";
@@ -1636,8 +1635,8 @@ namespace CcLinker
                             break;
                         }
                         programBuffer = File.ReadAllBytes(allFileNames[TransmitNo]);
-                        int num3 = this.SumCRCHikaku();
-                        if ((num3 & 0x3f) != 0)
+                        int status = this.SumCRCHikaku();
+                        if ((status & 0x3f) != 0)
                         {
                             msgWork = "\r\nAbort!\r\nCRC error!";
                             serialWrite(Casio18h0106F);
@@ -1645,7 +1644,7 @@ namespace CcLinker
                             CasioStatus = 6;
                             break;
                         }
-                        if ((num3 & 0x40) == 0x40)
+                        if ((status & 0x40) == 0x40)
                         {
                             msgWork = "\r\nAbort!\r\nFile error!";
                             serialWrite(Casio18h0106F);
@@ -1653,7 +1652,7 @@ namespace CcLinker
                             CasioStatus = 6;
                             break;
                         }
-                        if (num3 == 0x80)
+                        if (status == 0x80)
                         {
                             this.FileParamater(programBuffer);
                             ErrStatus = 0;
@@ -1668,13 +1667,13 @@ namespace CcLinker
                 case 4:
                     {
                         this.FileParamater(programBuffer);
-                        int num4 = this.kakikomi();
+                        int outcome = this.kakikomi();
                         programBuffer = new byte[0];
                         imanoIchi = 0;
                         BarLength = 0;
                         // kakikomi returns 0 when saved and 2 when the user chose No; both keep
                         // receiving. 3 (cancel) and 0xFF (error) abort the link.
-                        if (num4 < 3)
+                        if (outcome < 3)
                         {
                             serialWrite(Casio06h00070);
                             CasioStatus = 0x14;
