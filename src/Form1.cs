@@ -649,25 +649,25 @@ namespace CcLinker
         /// </summary>
         private void FileParamater(byte[] b)
         {
-            int num;
-            int num2;
+            int nameLength;
+            int i;
             string str;
             try
             {
                 // byte2dec returns 0xFF for a byte that is not a hex digit, which then sets a
                 // 255-byte name.
-                num = byte2dec(b[0x18]);
-                byte[] bytes = new byte[num];
+                nameLength = byte2dec(b[0x18]);
+                byte[] bytes = new byte[nameLength];
                 int index = 0x21;
-                for (num2 = 0; num2 < num; num2++)
+                for (i = 0; i < nameLength; i++)
                 {
-                    if (num2 < num)
+                    if (i < nameLength)
                     {
-                        bytes[num2] = b[index++];
+                        bytes[i] = b[index++];
                     }
                     else
                     {
-                        bytes[num2] = 0x20;
+                        bytes[i] = 0x20;
                     }
                 }
                 str = Encoding.ASCII.GetString(bytes);
@@ -675,19 +675,19 @@ namespace CcLinker
                 PrgName = str;
                 PrgNameDake = str;
                 bytes = new byte[4];
-                index = 0x21 + num;
-                for (num2 = 0; num2 < 4; num2++)
+                index = 0x21 + nameLength;
+                for (i = 0; i < 4; i++)
                 {
-                    bytes[num2] = b[index++];
+                    bytes[i] = b[index++];
                 }
                 str = Encoding.ASCII.GetString(bytes);
                 this.textBox.AppendText(" : " + str);
                 PrgName = PrgName + " " + str;
                 bytes = new byte[4];
                 index = 0x11;
-                for (num2 = 0; num2 < 4; num2++)
+                for (i = 0; i < 4; i++)
                 {
-                    bytes[num2] = b[index++];
+                    bytes[i] = b[index++];
                 }
                 str = Encoding.ASCII.GetString(bytes);
                 this.textBox.AppendText(" : " + str);
