@@ -721,7 +721,6 @@ namespace CcLinker
                 if (fileMei != "")
                 {
                     kakikomiFolderMei = Path.GetDirectoryName(fileMei);
-                    Path.GetFileName(fileMei);
                     if (File.Exists(fileMei))
                     {
                         string text;
