@@ -1785,7 +1785,7 @@ namespace CcLinker
             int size = 0;
             try
             {
-                int num2;
+                int flag;
                 // Resetting serialINC on every arrival keeps timer1 from declaring a timeout while
                 // the calculator is still answering.
                 serialINC = 0;
@@ -1800,24 +1800,24 @@ namespace CcLinker
                 // banner, and serialBuffer is cleared whatever the outcome.
                 if (CcLinkerFlag != 1)
                 {
-                    num2 = 0xff;
+                    flag = 0xff;
                     // 0xFF means the reply was too short, 1 that the banner matched, and 0x80 that
                     // it did not; AutoLinkSub only accepts 1.
                     if (size >= 0x0e)
                     {
-                        num2 = 1;
-                        byte[] buffer1 = new byte[] { 13, 10, 0x43, 0x63, 0x4c, 0x69, 0x6e, 0x6B, 0x65, 0x72, 0x20, 0x56, 0x65, 0x72, 0 };
-                        for (int i = 0; buffer1[i] != 0; i++)
+                        flag = 1;
+                        byte[] banner = new byte[] { 13, 10, 0x43, 0x63, 0x4c, 0x69, 0x6e, 0x6B, 0x65, 0x72, 0x20, 0x56, 0x65, 0x72, 0 };
+                        for (int i = 0; banner[i] != 0; i++)
                         {
-                            if (buffer1[i] != bData[i])
+                            if (banner[i] != bData[i])
                             {
-                                num2 = 0x80;
+                                flag = 0x80;
                                 break;
                             }
                         }
                     }
                     serialBuffer = new byte[0];
-                    CcLinkerFlag = num2;
+                    CcLinkerFlag = flag;
                 }
                 else
                 {
@@ -1837,13 +1837,13 @@ namespace CcLinker
                     // event adds more.
                     if (serialBuffer.Length >= 7)
                     {
-                        num2 = 1;
+                        flag = 1;
                         int index = 0;
-                        while (num2 == 1)
+                        while (flag == 1)
                         {
                             if ((serialBuffer[index] & 0x80) != 0x80)
                             {
-                                num2 = 0;
+                                flag = 0;
                             }
                             else
                             {
@@ -1851,7 +1851,7 @@ namespace CcLinker
                                 if (index >= serialBuffer.Length)
                                 {
                                     Tugi = 1;
-                                    num2 = 0;
+                                    flag = 0;
                                 }
                             }
                         }
@@ -1890,14 +1890,14 @@ namespace CcLinker
             this.CasioStatus_textBox.Text = this.Byte2Hex(CasioStatus);
             if ((CcLinkerFlag == 1) && (CasioStatus == 0))
             {
-                int num2 = int.Parse(this.pollingTextBox.Text);
-                if (num2 <= 0)
+                int polling = int.Parse(this.pollingTextBox.Text);
+                if (polling <= 0)
                 {
-                    num2 = 1;
+                    polling = 1;
                 }
                 // In idle state the calculator is polled every (pollingTextBox + 1) ticks; values
                 // of 0 or below are treated as 1.
-                if (TransmitSearchNo++ >= num2)
+                if (TransmitSearchNo++ >= polling)
                 {
                     try
                     {
