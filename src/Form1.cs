@@ -1884,8 +1884,9 @@ namespace CcLinker
             this.timer1.Enabled = false;
             if (msgWork != "")
             {
-                this.textBox.AppendText(msgWork);
-                msgWork = "";
+                // The serial thread may set the next message while this one is shown, so it is
+                // taken and cleared in one step.
+                this.textBox.AppendText(Interlocked.Exchange(ref msgWork, ""));
             }
             this.CasioStatus_textBox.Text = this.Byte2Hex(CasioStatus);
             if ((CcLinkerFlag == 1) && (CasioStatus == 0))
